@@ -1,0 +1,400 @@
+/*
+ * Handles the main window's buttons. It loads contacts and groups from _tgBot into grids, ticks or
+ * clears checkbox columns, and loads phone-number or username lists from text files. It also
+ * exports member names to a text file and opens the registration, account and login forms or web
+ * pages. The phone import reads a file on the UI thread, then passes the list to _tgBot.AddPhones
+ * on a background task, which sends progress lines back through Invoke and stops when
+ * cancellationImport is cancelled. Program.IsDemoVersion blocks export in demo mode and caps
+ * manual and file imports at three entries.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Krypton.Toolkit;
+using ScraperCore;
+using ScraperCore.Model;
+using TgContactMarket.model;
+
+namespace TgContactMarket
+{
+    public partial class FrmMain : KryptonForm
+    {
+        /// <summary>
+        /// Writes one value per member row to a text file the user picks; an empty grid or demo
+        /// mode ends the handler before any dialog opens.
+        /// </summary>
+        private void btnExport_Click(object sender, EventArgs e)
+        {
+            if (dgvMembers.Rows.Count == 0)
+            {
+                KryptonMessageBox.Show("No Data!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.INFORMATION);
+                return;
+            }
+            if (Program.IsDemoVersion)
+            {
+                RegistrationForm frm = new RegistrationForm();
+                frm.Show();
+                return;
+            }
+            // The radio button picks one field for every row, FirstLastName when checked and
+            // UserName otherwise; the values come from the bound list, not from grid cells.
+            bool isFirstName = this.rbFisrtName.Checked;
+            var data = (dgvMembers.DataSource as List<UserModel>).Select(item => isFirstName ? item.FirstLastName : item.UserName).ToArray();
+            // Environment.TickCount is milliseconds since system start, so each export is offered
+            // a different default name.
+            var sfd = new SaveFileDialog() { Filter = "File Text|*.txt", FileName = Environment.TickCount.ToString() };
+            if (sfd.ShowDialog() == DialogResult.OK)
+            {
+                // WriteAllLines replaces any existing file at that path.
+                File.WriteAllLines(sfd.FileName, data);
+            }
+        }
+        private void btnClearSraper_Click(object sender, EventArgs e)
+        {
+            // Binding an empty list clears the grid without touching the rows any earlier list
+            // held.
+            dgvMembers.DataSource = new List<Contact>();
+        }
+        private void kryptonButton2_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                // If the call throws, the message is shown and the grid keeps whatever it was
+                // showing.
+                var groups = _tgBot.GetContactList();
+                kryptonDataGridView1.DataSource = groups;
+            }
+            catch (Exception ex)
+            {
+                KryptonMessageBox.Show(ex.Message, "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.INFORMATION);
+            }
+        }
+        private void button1_Click(object sender, EventArgs e)
+        {
+            SetSelection("ColumnCheckBox", true);
+        }
+        /// <summary>
+        /// Writes the same value into the named column of every row of kryptonDataGridView1; the
+        /// DataGridView cell indexer throws if no column has that name.
+        /// </summary>
+        public void SetSelection(string colName, bool sel)
+        {
+            foreach (DataGridViewRow row in kryptonDataGridView1.Rows)
+            {
+                row.Cells[colName].Value = sel;
+            }
+        }
+
+        /// <summary>
+        /// Same as SetSelection but for dgvGroup, whose checkbox column is named ColumnCheck rather
+        /// than ColumnCheckBox.
+        /// </summary>
+        public void SetSelection1(string colName, bool sel)
+        {
+            foreach (DataGridViewRow row in dgvGroup.Rows)
+            {
+                row.Cells[colName].Value = sel;
+            }
+        }
+
+        private void button2_Click(object sender, EventArgs e)
+        {
+            SetSelection("ColumnCheckBox", false);
+        }
+
+        private void kryptonButton3_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                var groups = _tgBot.GetGroupList();
+                dgvGroup.DataSource = groups;
+            }
+            catch (Exception ex)
+            {
+                KryptonMessageBox.Show(ex.Message, "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.INFORMATION);
+            }
+        }
+
+        private void button3_Click(object sender, EventArgs e)
+        {
+            SetSelection1("ColumnCheck", true);
+        }
+
+        private void button4_Click(object sender, EventArgs e)
+        {
+            SetSelection1("ColumnCheck", false);
+        }
+
+        private void btnScraperStop_Click(object sender, EventArgs e)
+        {
+            // Only signals the token; work stops only where code watches cancellation1's token.
+            cancellation1.Cancel();
+        }
+
+        private void kryptonButton4_Click(object sender, EventArgs e)
+        {
+            dgvMembers.DataSource = new List<Contact>();
+
+        }
+
+        private void button5_Click(object sender, EventArgs e)
+        {
+            System.Diagnostics.Process.Start("https://www.product-site.example");
+        }
+
+        private void button8_Click(object sender, EventArgs e)
+        {
+            System.Diagnostics.Process.Start("https://product-site.example/contact-us/");
+        }
+
+        private void button10_Click(object sender, EventArgs e)
+        {
+            System.Diagnostics.Process.Start("https://api-site.example");
+        }
+
+        private void button7_Click(object sender, EventArgs e)
+        {
+            RegistrationForm frm = new RegistrationForm();
+            frm.Show();
+        }
+
+        private void button6_Click(object sender, EventArgs e)
+        {
+            System.Diagnostics.Process.Start("https://product-site.example/purchase/");
+
+        }
+
+        private void button9_Click(object sender, EventArgs e)
+        {
+            System.Diagnostics.Process.Start("https://www.product-site.example/video.php");
+        }
+
+        private void kryptonButton5_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                var groups = _tgBot.GetGroupList();
+                dgvGroup2.DataSource = groups;
+            }
+            catch (Exception ex)
+            {
+                KryptonMessageBox.Show(ex.Message, "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.INFORMATION);
+            }
+        }
+
+        private void button14_Click(object sender, EventArgs e)
+        {
+            // Only an exactly empty box is refused; a box holding only spaces is added.
+            if (textBox2.Text != "")
+            {
+                if (Program.IsDemoVersion)
+                {
+                    if (dgvUser.RowCount < 4)
+                    {
+                        // Stripping every "@" makes "@name" and "name" produce the same row.
+                        dgvUser.Rows.Add(new object[]
+                                {
+                            textBox2.Text.Replace("@","")
+
+                                });
+                    }
+                    else
+                    {
+                        MessageBox.Show("Demo version allows to add max 3 contacts per time");
+                    }
+                }
+                else
+                {
+                    dgvUser.Rows.Add(new object[]
+                                 {
+                            textBox2.Text.Replace("@","")
+
+                                    });
+                }
+            }
+            else
+            {
+                MessageBox.Show("Please enter a username and click ADD");
+            }
+        }
+
+        private void kryptonButton6_Click(object sender, EventArgs e)
+        {
+            dgvUser.DataSource = new List<Contact>();
+        }
+
+        private void kryptonLabel9_Paint(object sender, PaintEventArgs e)
+        {
+
+        }
+
+        private void kryptonButton7_Click(object sender, EventArgs e)
+        {
+            // The old list is cleared first, so if the dialog is cancelled the background task
+            // below starts with an empty list.
+            phoneList.Clear();
+            btnInvite.Enabled = false;
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "Text File|*.txt";
+            if (openFileDialog.ShowDialog() == DialogResult.OK)
+            {
+                // Blank and whitespace-only lines are dropped, but the kept lines are not trimmed,
+                // so surrounding spaces reach AddPhones.
+                this.phoneList = File.ReadAllLines(openFileDialog.FileName)
+                        .Where(n => !string.IsNullOrEmpty(n.Trim()))
+                        .ToList();
+                // A projection with one Name property makes the grid show a single Name column for
+                // the loaded numbers.
+                var res = phoneList.Select(phone => (new
+                {
+                    Name = phone.Replace("@", "")
+                }))
+                           .ToList();
+                kryptonDataGridView1.DataSource = res;
+            }
+            // Only the stop button is enabled while the task runs; the completion handler swaps
+            // them back.
+            kryptonButton8.Enabled = true;
+            kryptonButton7.Enabled = false;
+            // The token is taken here so that replacing cancellationImport after this run cannot
+            // change the token this run observes.
+            var token = cancellationImport.Token;
+            Task.Factory.StartNew(() =>
+            {
+                _tgBot.AddPhones(phoneList, (s) =>
+                {
+                    // The progress callback runs off the UI thread, so the text box is updated
+                    // through Invoke, which waits until the line is appended.
+                    this.Invoke(new Action(() =>
+                    {
+                        txtContactResult.AppendText(s + System.Environment.NewLine);
+                    }));
+                }, token);
+            }, token).ContinueWith(t =>
+            {
+
+                // A finished task reports IsCompleted whether it ran to the end, was cancelled or
+                // threw, so this block runs after any ending.
+                if (t.IsCompleted)
+                {
+                    this.Invoke(new Action(() =>
+                    {
+                        kryptonButton8.Enabled = false;
+                        kryptonButton7.Enabled = true;
+                        KryptonMessageBox.Show("Process completed!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.INFORMATION_OUTLINE);
+                    }));
+                    // A cancelled CancellationTokenSource stays cancelled, so a new one is needed
+                    // or the next import would start already cancelled.
+                    this.cancellationImport = new CancellationTokenSource();
+                }
+            });
+        }
+
+        private void kryptonButton8_Click_1(object sender, EventArgs e)
+        {
+            cancellationImport.Cancel();
+        }
+
+        /// <summary>
+        /// Loads a text file of phone numbers into dgvUser as SendModel rows, with "@" removed from
+        /// each line.
+        /// </summary>
+        private void kryptonButton9_Click(object sender, EventArgs e)
+        {
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "Text File|*.txt";
+            if (openFileDialog.ShowDialog() == DialogResult.OK)
+            {
+                if (Program.IsDemoVersion)
+                {
+                    // Take(3) keeps at most the first three lines, and unlike the phone import
+                    // above, blank lines are not removed.
+                    List<string> aa = File.ReadAllLines(openFileDialog.FileName).Take(3).ToList();
+
+                    if (aa.IndexOf("+") >= -1)
+                    {
+                        List<SendModel> res = aa.Select(phone => (new SendModel()
+                        {
+                            Name = phone.Replace("@", "")
+                        })).ToList();
+                        dgvUser.DataSource = res;
+                        MessageBox.Show("With DEMO version you can import up to 3 contacts at a time. Please upgrade to PRO Version!");
+                    }
+                    else
+                    {
+                        MessageBox.Show("Please import phone numbers with + and COUNTRY CODE (e.g. +440213435587)");
+                    }
+                }
+                else
+                {
+                    // Outside demo mode every line of the file is loaded with no count limit.
+                    List<string> aa = File.ReadAllLines(openFileDialog.FileName).ToList();
+                    if (aa.IndexOf("+") >= -1)
+                    {
+                        List<SendModel> res = aa.Select(phone => (new SendModel()
+                        {
+                            Name = phone.Replace("@", "")
+                        })).ToList();
+                        dgvUser.DataSource = res;
+                    }
+                    else
+                    {
+                        MessageBox.Show("Please import phone numbers with + and COUNTRY CODE (e.g. +440213435587)");
+                        return;
+                    }
+                }
+            }
+        }
+
+        private void button11_Click(object sender, EventArgs e)
+        {
+            // The browsers are stopped before Restart shuts this instance down and starts a new
+            // one.
+            _tgBot.StopAllBrowsers();
+
+            Application.Restart();
+        }
+
+        private void button12_Click(object sender, EventArgs e)
+        {
+            FrmManageAccounts frm = new FrmManageAccounts();
+            frm.Show();
+        }
+
+        private void button13_Click(object sender, EventArgs e)
+        {
+            FrmLogin frm = new FrmLogin();
+            frm.Show();
+        }
+
+        private void kryptonButton10_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                var groups = _tgBot.GetGroupList();
+                dgvGroup2.DataSource = groups;
+            }
+            catch (Exception ex)
+            {
+                KryptonMessageBox.Show(ex.Message, "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.INFORMATION);
+            }
+        }
+
+        /// <summary>
+        /// Frees the designer's component container before the base form releases its own
+        /// resources.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+    }
+}
