@@ -14,6 +14,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Db;
 using Krypton.Toolkit;
 using ScraperCore;
 using ScraperCore.Model;
@@ -382,6 +383,210 @@ namespace TgContactMarket
             {
                 KryptonMessageBox.Show(ex.Message, "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.INFORMATION);
             }
+        }
+
+        private void btnStop_Click(object sender, EventArgs e)
+        {
+            cancellationContact.Cancel();
+        }
+
+        private void btnGroupStop_Click(object sender, EventArgs e)
+        {
+            cancellation1.Cancel();
+        }
+
+        /// <summary>
+        /// Stores the message; the title and the content are required.
+        /// </summary>
+        private void btnSave_Click(object sender, EventArgs e)
+        {
+            if (string.IsNullOrEmpty(txtTitle.Text) || string.IsNullOrEmpty(txtContent.Text))
+            {
+                KryptonMessageBox.Show("Please enter the title and the content!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.Warning);
+                return;
+            }
+            _dbService.AddModel(new Messages { Title = txtTitle.Text, Content = txtContent.Text, Format = comFormat.Text, File = txtFile.Text }, true);
+            Bind();
+        }
+
+        private void btnClear_Click(object sender, EventArgs e)
+        {
+            txtTitle.Text = txtContent.Text = txtFile.Text = string.Empty;
+            comFormat.SelectedIndex = 0;
+        }
+
+        private void btnFile_Click(object sender, EventArgs e)
+        {
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            if (openFileDialog.ShowDialog() == DialogResult.OK)
+            {
+                txtFile.Text = openFileDialog.FileName;
+            }
+        }
+
+        private void btnFileClear_Click(object sender, EventArgs e)
+        {
+            txtFile.Text = string.Empty;
+        }
+
+        /// <summary>
+        /// Deletes the message of the grid's current row.
+        /// </summary>
+        private void kryptonContextMenuItem2_Click(object sender, EventArgs e)
+        {
+            if (dgvMsg.CurrentRow?.DataBoundItem is Messages messages)
+            {
+                _dbService.DelById<Messages>(messages.Id);
+                Bind();
+            }
+        }
+
+        private void kryptonContextMenuItem3_Click(object sender, EventArgs e)
+        {
+            new FrmEmoji().ShowDialog();
+            GetEmojiList();
+        }
+
+        /// <summary>
+        /// Puts the clicked emoji's Name into the content at the caret.
+        /// </summary>
+        private void listView1_Click(object sender, EventArgs e)
+        {
+            if (listView1.SelectedItems.Count > 0)
+            {
+                txtContent.SelectedText = listView1.SelectedItems[0].Text;
+            }
+        }
+
+        /// <summary>
+        /// Sends the stored messages to every user listed in dgvUser, typed in or imported.
+        /// </summary>
+        private void btnUserStart_Click(object sender, EventArgs e)
+        {
+            List<Messages> msgList = _dbService.GetList<Messages>();
+            if (msgList.Count == 0)
+            {
+                KryptonMessageBox.Show("Please add a message first!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.Warning);
+                return;
+            }
+            var list = dgvUser.Rows.Cast<DataGridViewRow>()
+                .Where(row => !row.IsNewRow && !string.IsNullOrEmpty(row.Cells["Column15"].Value?.ToString()))
+                .Select(row => new SendModel { Name = row.Cells["Column15"].Value.ToString() }).ToList();
+            if (list.Count == 0)
+            {
+                KryptonMessageBox.Show("Please add a user first!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.Warning);
+                return;
+            }
+            var waitTime = new Random().Next((int)nudMin.Value, (int)nudMax.Value) * 1000;
+            btnUserStop.Enabled = true;
+            btnUserStart.Enabled = false;
+            var token = cancellationUser.Token;
+            Task.Factory.StartNew(() =>
+            {
+                SendMsg(false, list, msgList, false, txtContactResult, waitTime, token);
+            }, token).ContinueWith(t =>
+            {
+                this.Invoke(new Action(() =>
+                {
+                    btnUserStop.Enabled = false;
+                    btnUserStart.Enabled = true;
+                    KryptonMessageBox.Show("Process completed!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.Asterisk);
+                }));
+                cancellationUser = new CancellationTokenSource();
+            });
+        }
+
+        private void btnUserStop_Click(object sender, EventArgs e)
+        {
+            cancellationUser.Cancel();
+        }
+
+        /// <summary>
+        /// Takes the members of the group in dgvGroup2's current row, at most knupMax, into
+        /// scrperList and shows them with their count.
+        /// </summary>
+        private void btnScraperStart_Click(object sender, EventArgs e)
+        {
+            if (!(dgvGroup2.CurrentRow?.DataBoundItem is Group group))
+            {
+                KryptonMessageBox.Show("Please select a group first!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.Warning);
+                return;
+            }
+            var max = (int)knupMax.Value;
+            btnScraperStop.Enabled = true;
+            btnScraperStart.Enabled = false;
+            var token = cancellation1.Token;
+            Task.Factory.StartNew(() => _tgBot.GetGroupMembers(group.Id, max, token), token).ContinueWith(t =>
+            {
+                this.Invoke(new Action(() =>
+                {
+                    btnScraperStop.Enabled = false;
+                    btnScraperStart.Enabled = true;
+                    if (t.IsFaulted)
+                    {
+                        KryptonMessageBox.Show(t.Exception.InnerException.Message, "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.Warning);
+                    }
+                    else if (!t.IsCanceled)
+                    {
+                        scrperList = t.Result;
+                        dgvMembers.DataSource = scrperList;
+                        labTotal.Values.Text = scrperList.Count.ToString();
+                    }
+                }));
+                cancellation1 = new CancellationTokenSource();
+            });
+        }
+
+        /// <summary>
+        /// Loads a text file of user names, one a line, into dgvInvite.
+        /// </summary>
+        private void kryptonButton1_Click(object sender, EventArgs e)
+        {
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "Text File|*.txt";
+            if (openFileDialog.ShowDialog() == DialogResult.OK)
+            {
+                dgvInvite.DataSource = File.ReadAllLines(openFileDialog.FileName)
+                    .Where(n => !string.IsNullOrEmpty(n.Trim()))
+                    .Select(n => new SendModel { Name = n.Replace("@", "").Trim() }).ToList();
+                btnInvite.Enabled = true;
+            }
+        }
+
+        /// <summary>
+        /// Adds each imported user to the group chosen in comGroup, a log line for each.
+        /// </summary>
+        private void btnInvite_Click(object sender, EventArgs e)
+        {
+            var users = dgvInvite.DataSource as List<SendModel>;
+            if (!(comGroup.SelectedItem is Group group) || users == null || users.Count == 0)
+            {
+                KryptonMessageBox.Show("Please choose a group and import the users first!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.Warning);
+                return;
+            }
+            btnInvite.Enabled = false;
+            Task.Factory.StartNew(() =>
+            {
+                foreach (var user in users)
+                {
+                    string result;
+                    try
+                    {
+                        result = _tgBot.InviteUser(group.Id, user.Name);
+                    }
+                    catch (Exception ex)
+                    {
+                        result = ex.Message;
+                    }
+                    this.Invoke(new Action(() =>
+                    {
+                        txtInviteResult.AppendText($"{user.Name}--{result}--{DateTime.Now}" + Environment.NewLine);
+                    }));
+                }
+            }).ContinueWith(t =>
+            {
+                this.Invoke(new Action(() => btnInvite.Enabled = true));
+            });
         }
 
         /// <summary>

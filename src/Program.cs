@@ -5,6 +5,7 @@
  * registration fields and reads and writes them as XML.
  */
 using System;
+using System.Configuration;
 using System.Windows.Forms;
 using Krypton.Toolkit;
 using ScraperCore;
@@ -19,7 +20,7 @@ namespace TgContactMarket
         /// <summary>
         /// Web messaging client address, used when a bot is started for sign-in.
         /// </summary>
-        public static readonly string _url = "https://webk.telegram.org/";
+        public static readonly string _url = ConfigurationManager.AppSettings["WebClientUrl"];
         public static string SettingsFileName;
         public static Settings AppSettings;
         public static string RegDataFileName;
@@ -59,8 +60,8 @@ namespace TgContactMarket
             }
 
 
-            // The DPI call is made only when the Windows major version is 6 or higher.
-            if (6 <= Environment.OSVersion.Version.Major)
+            // The DPI call is made only on Windows, when its major version is 6 or higher.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT && 6 <= Environment.OSVersion.Version.Major)
                 SetProcessDPIAware();
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
