@@ -1,7 +1,7 @@
 /*
  * Runs the program as a user does: the stand-ins from stubs/, then Program.Main on its own UI
  * thread, signed in by confirming the QR token that the web client stand-in prints. Message boxes,
- * input boxes and file dialogs are answered as they open, and their texts are kept in Shown.
+ * input boxes and file dialogs are answered as they open, and their texts are kept.
  */
 using Db;
 using Krypton.Toolkit;
@@ -34,7 +34,7 @@ namespace TgContactMarket.Tests
         /// <summary>
         /// Texts of the message boxes answered so far.
         /// </summary>
-        public readonly List<string> Shown = new List<string>();
+        private readonly List<string> _shown = new List<string>();
         /// <summary>
         /// What the next file dialogs and input boxes are answered with.
         /// </summary>
@@ -143,9 +143,9 @@ namespace TgContactMarket.Tests
         /// </summary>
         public string[] Run(string button, string log, string done)
         {
-            int shown = ShownTexts().Length, lines = Text(log).Length;
+            int mark = Mark, lines = Text(log).Length;
             Click(button);
-            WaitFor(() => ShownTexts().Skip(shown).Contains(done));
+            WaitFor(() => ShownSince(mark).Contains(done));
             return Text(log).Substring(lines).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         }
 
@@ -161,9 +161,21 @@ namespace TgContactMarket.Tests
             }
         }
 
-        public string[] ShownTexts()
+        public int Mark => ShownSince(0).Length;
+
+        public string[] ShownSince(int mark)
         {
-            lock (Shown) return Shown.ToArray();
+            lock (_shown) return _shown.Skip(mark).ToArray();
+        }
+
+        /// <summary>
+        /// The message boxes that action showed.
+        /// </summary>
+        public string[] Shown(Action action)
+        {
+            int mark = Mark;
+            action();
+            return ShownSince(mark);
         }
 
         /// <summary>
@@ -177,7 +189,7 @@ namespace TgContactMarket.Tests
                 string type = form.GetType().Name;
                 if (form is KryptonDialogForm dialog)
                 {
-                    lock (Shown) Shown.Add(dialog.Message);
+                    lock (_shown) _shown.Add(dialog.Message);
                     var input = form.Controls.OfType<TextBox>().FirstOrDefault();
                     if (input != null)
                         input.Text = Answers.Dequeue();
@@ -185,7 +197,7 @@ namespace TgContactMarket.Tests
                 }
                 else if (type == "MessageBoxForm")
                 {
-                    lock (Shown) Shown.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+                    lock (_shown) _shown.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
                     form.BeginInvoke(new Action(() => form.DialogResult = form.Text == "Delete" ? DialogResult.Yes : DialogResult.OK));
                 }
                 else if (type == "DialogForm")

@@ -45,12 +45,10 @@ namespace TgContactMarket.Tests
         public void SendWarnsWithoutAMessageOrAContact()
         {
             AppFixture.UseMessage(null);
-            _app.Click("btnSend");
-            Assert.Equal("Plese Add a Message first!", _app.ShownTexts().Last());
+            Assert.Contains("Plese Add a Message first!", _app.Shown(() => _app.Click("btnSend")));
             AppFixture.UseMessage(new Messages { Title = "t", Content = "c", Format = "Normal" });
             _app.Click("button2");
-            _app.Click("btnSend");
-            Assert.Equal("Please select a Contact!", _app.ShownTexts().Last());
+            Assert.Contains("Please select a Contact!", _app.Shown(() => _app.Click("btnSend")));
         }
 
         [Fact]
@@ -59,11 +57,11 @@ namespace TgContactMarket.Tests
             AppFixture.UseMessage(new Messages { Title = "t", Content = "slow", Format = "Normal" });
             _app.Click("button1");
             _app.Ui(() => { AppFixture.Get<NumericUpDown>(_app.Main, "numContactMin").Value = 3; AppFixture.Get<NumericUpDown>(_app.Main, "numContactMax").Value = 4; });
-            int lines = _app.Text("txtContactResult").Length, before = AppFixture.Dump().messages.Count;
+            int lines = _app.Text("txtContactResult").Length, before = AppFixture.Dump().messages.Count, mark = _app.Mark;
             _app.Click("btnSend");
             AppFixture.WaitFor(() => _app.Text("txtContactResult").Length > lines);
             _app.Click("btnStop");
-            AppFixture.WaitFor(() => _app.ShownTexts().Last() == Demo);
+            AppFixture.WaitFor(() => _app.ShownSince(mark).Contains(Demo));
             _app.Ui(() => AppFixture.Get<NumericUpDown>(_app.Main, "numContactMin").Value = 0);
             Assert.EndsWith("Process Cancelled", _app.Text("txtContactResult").TrimEnd());
             Assert.Single(AppFixture.Dump().messages.Skip(before));
@@ -83,11 +81,12 @@ namespace TgContactMarket.Tests
 
             File.WriteAllLines(file, new[] { "+10000000002", "+10000000003", "+10000000008" });
             _app.Answers.Enqueue(file);
-            int lines = _app.Text("txtContactResult").Length;
+            int lines = _app.Text("txtContactResult").Length, mark = _app.Mark;
             _app.Click("kryptonButton7");
             AppFixture.WaitFor(() => _app.Text("txtContactResult").Length > lines);
             _app.Click("kryptonButton8");
-            AppFixture.WaitFor(() => _app.ShownTexts().Last() == "Process completed!" && _app.Text("txtContactResult").Contains("Process Cancelled"));
+            AppFixture.WaitFor(() => _app.ShownSince(mark).Contains("Process completed!"));
+            Assert.Contains("Process Cancelled", _app.Text("txtContactResult").Substring(lines));
             Assert.Contains("+10000000002--Already in your contacts", _app.Text("txtContactResult"));
             Assert.DoesNotContain(8, AppFixture.Dump().Contacts);
         }

@@ -37,12 +37,15 @@ namespace TgContactMarket.Tests
         {
             AppFixture.UseMessage(new Messages { Title = "t", Content = "Hi user", Format = "Normal" });
             _app.Page("kryptonPageUser");
-            foreach (var name in new[] { "@bob", "nobody", "dee", "eve" })
+            var shown = _app.Shown(() =>
             {
-                _app.Ui(() => Get<TextBox>("textBox2").Text = name);
-                _app.Click("button14");
-            }
-            Assert.Equal("Demo version allows to add max 3 contacts per time", _app.ShownTexts().Last());
+                foreach (var name in new[] { "@bob", "nobody", "dee", "eve" })
+                {
+                    _app.Ui(() => Get<TextBox>("textBox2").Text = name);
+                    _app.Click("button14");
+                }
+            });
+            Assert.Equal(new[] { "Demo version allows to add max 3 contacts per time" }, shown);
             int before = AppFixture.Dump().messages.Count;
             var log = _app.Run("btnUserStart", "txtContactResult", "Process completed!");
             Assert.StartsWith("Message-Successfully-Sent-to--bob--", log[0]);

@@ -30,8 +30,7 @@ namespace TgContactMarket.Tests
         public void SaveListsTheMessageAndTheContextMenuDeletesIt()
         {
             _app.Ui(() => { Get<TextBox>("txtTitle").Text = ""; Get<TextBox>("txtContent").Text = "no title"; });
-            _app.Click("btnSave");
-            Assert.Equal("Please enter the title and the content!", _app.ShownTexts().Last());
+            Assert.Contains("Please enter the title and the content!", _app.Shown(() => _app.Click("btnSave")));
             Assert.DoesNotContain(new DbService().GetList<Messages>(), m => m.Content == "no title");
 
             foreach (var title in new[] { "first", "second" })
@@ -65,8 +64,7 @@ namespace TgContactMarket.Tests
             var grid = AppFixture.Get<DataGridView>(emoji, "dgvImg");
             int before = (int)emoji.Invoke(new Func<int>(() => grid.Rows.Count));
 
-            _app.Click(emoji, "btnSave");
-            Assert.Equal("please enter username!", _app.ShownTexts().Last());
+            Assert.Contains("please enter username!", _app.Shown(() => _app.Click(emoji, "btnSave")));
             _app.Answers.Enqueue(png);
             _app.Click(emoji, "btnBrowser");
             foreach (var name in new[] { ":smile:", ":gone:" })
@@ -78,8 +76,7 @@ namespace TgContactMarket.Tests
             Assert.IsAssignableFrom<Image>(emoji.Invoke(new Func<object>(() => grid.Rows[before].Cells["Column3"].Value)));
 
             emoji.Invoke(new Action(() => grid.CurrentCell = grid.Rows[before + 1].Cells[1]));
-            _app.Click(emoji, "btnDel");
-            Assert.Equal("are you sure del?", _app.ShownTexts().Last());
+            Assert.Contains("are you sure del?", _app.Shown(() => _app.Click(emoji, "btnDel")));
             Assert.Equal(before + 1, (int)emoji.Invoke(new Func<int>(() => grid.Rows.Count)));
             emoji.Invoke(new Action(emoji.Close));
 

@@ -28,12 +28,10 @@ namespace TgContactMarket.Tests
         {
             _app.Click("button7");
             var form = AppFixture.WaitFor(() => Application.OpenForms.OfType<RegistrationForm>().FirstOrDefault());
-            _app.Click(form, "btnRegister");
-            Assert.Equal("Please enter the email and the code!", _app.ShownTexts().Last());
+            Assert.Contains("Please enter the email and the code!", _app.Shown(() => _app.Click(form, "btnRegister")));
             Type(form, "txtEmail", "user@example.com");
             Type(form, "txtCode", "ABCD-1234");
-            _app.Click(form, "btnRegister");
-            Assert.Equal("The code is not valid!", _app.ShownTexts().Last());
+            Assert.Contains("The code is not valid!", _app.Shown(() => _app.Click(form, "btnRegister")));
             form.Invoke(new Action(form.Close));
 
             Assert.False(File.Exists(Program.RegDataFileName));
@@ -47,13 +45,14 @@ namespace TgContactMarket.Tests
         {
             _app.Click("button12");
             var form = AppFixture.WaitFor(() => Application.OpenForms.OfType<FrmManageAccounts>().FirstOrDefault());
+            int mark = _app.Mark;
             _app.Answers.Enqueue("Sec/ond");
             _app.Click(form, "kryptonButton1");
             string path = Path.Combine(_app.AppFolder, "Second");
             Assert.True(Directory.Exists(path));
             Assert.Contains(Settings.Load(Program.SettingsFileName).Accounts, a => a.Name == "Second" && a.Path == path);
             // The new account's browser opens on its own profile and is switched to sign-in by phone.
-            AppFixture.WaitFor(() => _app.ShownTexts().Contains("Please close browser window after login!"));
+            AppFixture.WaitFor(() => _app.ShownSince(mark).Contains("Please close browser window after login!"));
             AppFixture.WaitFor(() => form.DialogResult == DialogResult.OK);
             Assert.False(form.TgBot.IsLogin());
             form.TgBot.Quit();
@@ -95,8 +94,7 @@ namespace TgContactMarket.Tests
             AppFixture.WaitFor(() => type.Visible);
             // Mono checks the first radio button when it takes the focus; neither is chosen here.
             type.Invoke(new Action(() => AppFixture.Get<RadioButton>(type, "rbFirst").Checked = false));
-            _app.Click(type, "btnBrowser");
-            Assert.Equal("Please choose the type！", _app.ShownTexts().Last());
+            Assert.Contains("Please choose the type！", _app.Shown(() => _app.Click(type, "btnBrowser")));
             Assert.True(type.Visible);
             _app.Click(type, "btnClose");
             Assert.Equal(DialogResult.Cancel, _app.Main.EndInvoke(result));
