@@ -142,19 +142,31 @@ namespace TgContactMarket
 
         }
 
+        /// <summary>
+        /// Opens url in the default browser: Mono's shell execute opens no web address, and
+        /// xdg-open does.
+        /// </summary>
+        private static void OpenUrl(string url)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                System.Diagnostics.Process.Start(url);
+            else
+                System.Diagnostics.Process.Start("xdg-open", url);
+        }
+
         private void button5_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://www.product-site.example");
+            OpenUrl("https://www.product-site.example");
         }
 
         private void button8_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://product-site.example/contact-us/");
+            OpenUrl("https://product-site.example/contact-us/");
         }
 
         private void button10_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://api-site.example");
+            OpenUrl("https://api-site.example");
         }
 
         private void button7_Click(object sender, EventArgs e)
@@ -165,13 +177,13 @@ namespace TgContactMarket
 
         private void button6_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://product-site.example/purchase/");
+            OpenUrl("https://product-site.example/purchase/");
 
         }
 
         private void button9_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://www.product-site.example/video.php");
+            OpenUrl("https://www.product-site.example/video.php");
         }
 
         private void kryptonButton5_Click(object sender, EventArgs e)

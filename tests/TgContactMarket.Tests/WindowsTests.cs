@@ -87,6 +87,23 @@ namespace TgContactMarket.Tests
         }
 
         [Fact]
+        public void AboutLinksOpenInTheDefaultBrowser()
+        {
+            string opened = Path.Combine(Path.GetTempPath(), "opened.txt"), browser = opened + ".sh";
+            File.Delete(opened);
+            File.WriteAllText(browser, "echo \"$1\" >> " + opened);
+            // Without a display, xdg-open opens web addresses with $BROWSER.
+            string display = Environment.GetEnvironmentVariable("DISPLAY");
+            Environment.SetEnvironmentVariable("BROWSER", "sh " + browser);
+            Environment.SetEnvironmentVariable("DISPLAY", null);
+            foreach (var link in new[] { "button5", "button8", "button10", "button6", "button9" })
+                _app.Click(link);
+            Environment.SetEnvironmentVariable("DISPLAY", display);
+            AppFixture.WaitFor(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 5);
+            Assert.Contains("https://product-site.example/purchase/", File.ReadAllLines(opened));
+        }
+
+        [Fact]
         public void TypeDialogWarnsWithoutAChoiceAndCloseCancels()
         {
             var type = _app.Ui(() => new FrmType());
