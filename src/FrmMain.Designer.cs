@@ -389,6 +389,7 @@ namespace TgContactMarket
             kryptonButton6.Size = new Size(90, 30);
             kryptonButton6.Values.Text = "Clear";
             kryptonButton6.Click += kryptonButton6_Click;
+            dgvUser.AutoGenerateColumns = false;
             dgvUser.Columns.AddRange(new DataGridViewColumn[] { Column15 });
             dgvUser.Location = new Point(10, 50);
             dgvUser.Name = "dgvUser";
@@ -436,6 +437,7 @@ namespace TgContactMarket
             kryptonButton10.Values.Text = "Refresh";
             kryptonButton10.Click += kryptonButton10_Click;
             dgvGroup2.AllowUserToAddRows = false;
+            dgvGroup2.AutoGenerateColumns = false;
             dgvGroup2.Columns.AddRange(new DataGridViewColumn[] { colGroupId, Column6 });
             dgvGroup2.Location = new Point(10, 50);
             dgvGroup2.MultiSelect = false;
@@ -475,6 +477,7 @@ namespace TgContactMarket
             kryptonButton4.Values.Text = "Reset";
             kryptonButton4.Click += kryptonButton4_Click;
             dgvMembers.AllowUserToAddRows = false;
+            dgvMembers.AutoGenerateColumns = false;
             dgvMembers.Columns.AddRange(new DataGridViewColumn[] { Column8, Column9 });
             dgvMembers.Location = new Point(420, 50);
             dgvMembers.Name = "dgvMembers";
@@ -534,6 +537,7 @@ namespace TgContactMarket
             btnInvite.Values.Text = "Invite";
             btnInvite.Click += btnInvite_Click;
             dgvInvite.AllowUserToAddRows = false;
+            dgvInvite.AutoGenerateColumns = false;
             dgvInvite.Columns.AddRange(new DataGridViewColumn[] { Column14 });
             dgvInvite.Location = new Point(10, 50);
             dgvInvite.Name = "dgvInvite";
