@@ -7,11 +7,11 @@ using Xunit;
 namespace TgContactMarket.Tests
 {
     [Collection("App")]
-    public class GroupsTests
+    public class PagesTests
     {
         private readonly AppFixture _app;
 
-        public GroupsTests(AppFixture app)
+        public PagesTests(AppFixture app)
         {
             _app = app;
         }
