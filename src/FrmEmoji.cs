@@ -46,7 +46,9 @@ namespace TgContactMarket
             // The projected property names Id, Name and Image must match the DataPropertyName of
             // Column1, Column2 and Column3, or those columns stay empty.
             var list = _dbService.GetList<Emojis>().Select(item => new { item.Id, item.Name, Image = Base64Util.Base64StringToImage(item.Image) }).ToList();
+            var previous = dgvImg.Rows.Cast<DataGridViewRow>().Select(row => row.Cells["Column3"].Value as Image).ToList();
             dgvImg.DataSource=list;
+            previous.ForEach(image => image?.Dispose());
         }
 
         private void FrmEmoji_Load(object sender, EventArgs e)
@@ -61,8 +63,14 @@ namespace TgContactMarket
             DialogResult dialogResult = openFileDialog.ShowDialog();
             if (dialogResult == DialogResult.OK)
             {
-                pictureBox1.Image=Image.FromFile(openFileDialog.FileName);
+                // A copy, so the file isn't held; the previous picture is released.
+                using (Image image = Image.FromFile(openFileDialog.FileName))
+                {
+                    pictureBox1.Image?.Dispose();
+                    pictureBox1.Image = new Bitmap(image);
+                }
             }
+            openFileDialog.Dispose();
         }
 
         private void btnSave_Click(object sender, EventArgs e)
@@ -82,6 +90,7 @@ namespace TgContactMarket
             // is what gets turned into the stored text.
             Bitmap bitmap = new Bitmap(pictureBox1.Image);
             Emojis emojis = new Emojis { Name = txtName.Text, Image = Base64Util.ImgToBase64String(bitmap) };
+            bitmap.Dispose();
             _dbService.AddModel(emojis, true);
             // Only the name is cleared; the picture stays in the box, so a second save with a new
             // name stores the same picture again.

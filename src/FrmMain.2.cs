@@ -204,6 +204,13 @@ namespace TgContactMarket
             // Only an exactly empty box is refused; a box holding only spaces is added.
             if (textBox2.Text != "")
             {
+                // A grid that Clear or the import bound takes no added rows, so its names become rows.
+                if (dgvUser.DataSource != null)
+                {
+                    var names = dgvUser.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => r.Cells["Column15"].Value).ToList();
+                    dgvUser.DataSource = null;
+                    names.ForEach(n => dgvUser.Rows.Add(n));
+                }
                 if (Program.IsDemoVersion)
                 {
                     if (dgvUser.RowCount < 4)
@@ -247,8 +254,7 @@ namespace TgContactMarket
 
         private void kryptonButton7_Click(object sender, EventArgs e)
         {
-            // The old list is cleared first, so if the dialog is cancelled the background task
-            // below starts with an empty list.
+            // The old list is cleared first; if the dialog is cancelled nothing is imported.
             phoneList.Clear();
             btnInvite.Enabled = false;
             OpenFileDialog openFileDialog = new OpenFileDialog();
@@ -268,6 +274,10 @@ namespace TgContactMarket
                 }))
                            .ToList();
                 kryptonDataGridView1.DataSource = res;
+            }
+            else
+            {
+                return;
             }
             // Only the stop button is enabled while the task runs; the completion handler swaps
             // them back.
@@ -291,14 +301,14 @@ namespace TgContactMarket
             {
 
                 // A finished task reports IsCompleted whether it ran to the end, was cancelled or
-                // threw, so this block runs after any ending.
+                // threw, so this block runs after any ending; a throw is told instead of completion.
                 if (t.IsCompleted)
                 {
                     this.Invoke(new Action(() =>
                     {
                         kryptonButton8.Enabled = false;
                         kryptonButton7.Enabled = true;
-                        KryptonMessageBox.Show("Process completed!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.INFORMATION_OUTLINE);
+                        KryptonMessageBox.Show(t.IsFaulted ? t.Exception.InnerException.Message : "Process completed!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.INFORMATION_OUTLINE);
                     }));
                     // A cancelled CancellationTokenSource stays cancelled, so a new one is needed
                     // or the next import would start already cancelled.
@@ -489,7 +499,7 @@ namespace TgContactMarket
                 KryptonMessageBox.Show("Please add a user first!", "Info", MessageBoxButtons.OK, KryptonMessageBoxIcon.Warning);
                 return;
             }
-            var waitTime = new Random().Next((int)nudMin.Value, (int)nudMax.Value) * 1000;
+            var waitTime = new Random().Next((int)Math.Min(nudMin.Value, nudMax.Value), (int)Math.Max(nudMin.Value, nudMax.Value)) * 1000;
             btnUserStop.Enabled = true;
             btnUserStart.Enabled = false;
             var token = cancellationUser.Token;

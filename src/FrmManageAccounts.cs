@@ -21,7 +21,8 @@ namespace TgContactMarket
 	public class FrmManageAccounts : KryptonForm
 	{
 		/// <summary>
-		/// Assigned inside the add handler's background task and read by that task's continuation.
+		/// Assigned inside the add handler's background task and read by that task's continuation;
+		/// null when the browser didn't start.
 		/// </summary>
 		public TgMarketBot TgBot;
         private IContainer components;
@@ -63,9 +64,10 @@ namespace TgContactMarket
 		private void kryptonButton1_Click(object sender, EventArgs e)
 		{
 			// Slashes are removed so the name is a single folder under Texsender; for example
-			// "a/b" becomes "ab". If the result is empty, nothing happens.
+			// "a/b" becomes "ab". If the result is empty, or only dots and spaces that would name
+			// Texsender or its parent, nothing happens.
 			string NewAccountName = KryptonInputBox.Show("Please enter new account name", "New account name").Replace("\\", "").Replace("/", "");
-			if (!string.IsNullOrEmpty(NewAccountName))
+			if (!string.IsNullOrEmpty(NewAccountName.Trim('.', ' ')))
 			{
 				var path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Texsender"), NewAccountName);
 				try
@@ -94,15 +96,17 @@ namespace TgContactMarket
                     }
                     catch (Exception ex)
                     {
-                        // If another browser already holds the profile folder, the user is told
-                        // and the task ends early. Any other exception is swallowed and execution
-                        // continues to the wait.
+                        // The user is told why the browser didn't start, and the task ends early
+                        // with no bot.
+                        TgBot = null;
                         if (ex.Message.Contains("user data directory is already in use"))
                         {
                             KryptonMessageBox.Show("Only launch one browser!", "Info",
                                 MessageBoxButtons.OK, KryptonMessageBoxIcon.Asterisk);
                             return;
                         }
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
                     // The condition is never true, so this always waits the full 2000 ms.
                     SpinWait.SpinUntil(() => false, 2000);
@@ -110,9 +114,9 @@ namespace TgContactMarket
                 .ContinueWith(t =>
                 {
                     // IsCompleted is also true for a faulted task, so this branch runs whenever
-                    // the task ends. A signed-in bot is quit; otherwise the code waits 3000 ms,
-                    // calls LoginByPhone and waits 2000 ms. Both paths then set OK.
-                    if (t.IsCompleted)
+                    // the task ends with a bot. A signed-in bot is quit; otherwise the code waits
+                    // 3000 ms, calls LoginByPhone and waits 2000 ms. Both paths then set OK.
+                    if (t.IsCompleted && TgBot != null)
                     {
                         if (TgBot.IsLogin())
                         {
@@ -145,9 +149,10 @@ namespace TgContactMarket
                 string str = Program.AppSettings.Accounts[dgvAccounts.SelectedRows[0].Index].Path;
 				try
 				{
-					// The folder and its contents are deleted first. If that throws, the list
-					// entry and the saved settings stay unchanged.
-					Directory.Delete(str, true);
+					// The folder and its contents, when there, are deleted first. If that throws,
+					// the list entry and the saved settings stay unchanged.
+					if (Directory.Exists(str))
+						Directory.Delete(str, true);
 
 					Program.AppSettings.Accounts.RemoveAt(dgvAccounts.SelectedRows[0].Index);
 					Program.AppSettings.Save(Program.SettingsFileName);

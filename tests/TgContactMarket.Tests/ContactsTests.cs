@@ -1,7 +1,9 @@
 using Db;
+using ScraperCore;
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -32,6 +34,8 @@ namespace TgContactMarket.Tests
             Assert.True(ids.Length >= 5);
             _app.Click("button1");
             _app.ClickCell("kryptonDataGridView1", 0);
+            // A minimum above the maximum still sends.
+            _app.Ui(() => { AppFixture.Get<NumericUpDown>(_app.Main, "numContactMin").Value = 1; AppFixture.Get<NumericUpDown>(_app.Main, "numContactMax").Value = 0; });
             int before = AppFixture.Dump().messages.Count;
 
             var log = _app.Run("btnSend", "txtContactResult", Demo);
@@ -89,6 +93,20 @@ namespace TgContactMarket.Tests
             Assert.Contains("Process Cancelled", _app.Text("txtContactResult").Substring(lines));
             Assert.Contains("+10000000002--Already in your contacts", _app.Text("txtContactResult"));
             Assert.DoesNotContain(8, AppFixture.Dump().Contacts);
+
+            // Without a browser the import tells why instead of reporting completion.
+            var bot = typeof(FrmMain).GetField("_tgBot", BindingFlags.NonPublic | BindingFlags.Instance);
+            var started = bot.GetValue(_app.Main);
+            bot.SetValue(_app.Main, new TgMarketBot("none"));
+            _app.Answers.Enqueue(file);
+            try
+            {
+                Assert.Equal(new[] { "The browser is not started." }, _app.Shown(() => { int since = _app.Mark; _app.Click("kryptonButton7"); AppFixture.WaitFor(() => _app.ShownSince(since).Any()); }));
+            }
+            finally
+            {
+                bot.SetValue(_app.Main, started);
+            }
         }
     }
 }

@@ -25,6 +25,7 @@ namespace TgContactMarket.Tests
             _app.Page("kryptonPageGroup");
             _app.Click("button4");
             _app.ClickCell("dgvGroup", 1);
+            _app.Ui(() => { Get<NumericUpDown>("nudGroupMin").Value = 1; Get<NumericUpDown>("numGroupMax").Value = 0; });
             int before = AppFixture.Dump().messages.Count;
             var log = _app.Run("btnGroupSend", "txtGroupResult", "DEMO Version allow to send to max 3 Groups! Go in ABOUT tab to request the license");
             Assert.StartsWith("Message-Successfully-Sent-to--Runners--", Assert.Single(log));
@@ -46,6 +47,7 @@ namespace TgContactMarket.Tests
                 }
             });
             Assert.Equal(new[] { "Demo version allows to add max 3 contacts per time" }, shown);
+            _app.Ui(() => { Get<NumericUpDown>("nudMin").Value = 1; Get<NumericUpDown>("nudMax").Value = 0; });
             int before = AppFixture.Dump().messages.Count;
             var log = _app.Run("btnUserStart", "txtContactResult", "Process completed!");
             Assert.StartsWith("Message-Successfully-Sent-to--bob--", log[0]);
@@ -61,6 +63,10 @@ namespace TgContactMarket.Tests
             Assert.Equal(new[] { 3, 6, 7 }, AppFixture.Dump().messages.Skip(before).Select(m => m.chat));
             _app.Click("kryptonButton6");
             Assert.Equal(0, _app.Ui(() => Get<DataGridView>("dgvUser").Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow)));
+            // A name added to the grid that Clear or the import filled is kept.
+            _app.Ui(() => Get<TextBox>("textBox2").Text = "bob");
+            _app.Click("button14");
+            Assert.Equal(new[] { "bob" }, _app.Ui(() => Get<DataGridView>("dgvUser").Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => r.Cells["Column15"].Value).ToArray()));
         }
 
         [Fact]

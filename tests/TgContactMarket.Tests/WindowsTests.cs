@@ -45,6 +45,10 @@ namespace TgContactMarket.Tests
         {
             _app.Click("button12");
             var form = AppFixture.WaitFor(() => Application.OpenForms.OfType<FrmManageAccounts>().FirstOrDefault());
+            // A name of dots alone would be Texsender or its parent: nothing is added.
+            _app.Answers.Enqueue("..");
+            _app.Click(form, "kryptonButton1");
+            Assert.DoesNotContain(Settings.Load(Program.SettingsFileName).Accounts, a => a.Name == "..");
             int mark = _app.Mark;
             _app.Answers.Enqueue("Sec/ond");
             _app.Click(form, "kryptonButton1");
@@ -70,6 +74,15 @@ namespace TgContactMarket.Tests
             _app.Click(form, "kryptonButton2");
             Assert.False(Directory.Exists(path));
             Assert.DoesNotContain(Settings.Load(Program.SettingsFileName).Accounts, a => a.Name == "Second");
+            // A file's name: the folder can't be made nor the browser start. After the input box and the
+            // sign-in note, each error is told, and the entry still deletes.
+            mark = _app.Mark;
+            _app.Answers.Enqueue("settings.cfg");
+            _app.Click(form, "kryptonButton1");
+            AppFixture.WaitFor(() => _app.ShownSince(mark).Length == 4);
+            form.Invoke(new Action(() => grid.Rows[1].Selected = true));
+            _app.Click(form, "kryptonButton2");
+            Assert.DoesNotContain(Settings.Load(Program.SettingsFileName).Accounts, a => a.Name == "settings.cfg");
             form.Invoke(new Action(() => grid.Rows[0].Selected = true));
             _app.Click(form, "kryptonButton3");
             Assert.Equal("Cache", Settings.Load(Program.SettingsFileName).CurrentAccountName);
