@@ -101,7 +101,10 @@ namespace TgContactMarket.Tests
             _app.Answers.Enqueue(file);
             try
             {
-                Assert.Equal(new[] { "The browser is not started." }, _app.Shown(() => { int since = _app.Mark; _app.Click("kryptonButton7"); AppFixture.WaitFor(() => _app.ShownSince(since).Any()); }));
+                mark = _app.Mark;
+                _app.Click("kryptonButton7");
+                AppFixture.WaitFor(() => _app.ShownSince(mark).Any());
+                Assert.Equal(new[] { "The browser is not started." }, _app.ShownSince(mark));
             }
             finally
             {
