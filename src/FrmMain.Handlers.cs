@@ -43,7 +43,7 @@ namespace TgContactMarket
             }
             // The radio button picks one field for every row, FirstLastName when checked and
             // UserName otherwise; the values come from the bound list, not from grid cells.
-            bool isFirstName = this.rbFisrtName.Checked;
+            bool isFirstName = this.rbFirstName.Checked;
             var data = (dgvMembers.DataSource as List<UserModel>).Select(item => isFirstName ? item.FirstLastName : item.UserName).ToArray();
             // Environment.TickCount is milliseconds since system start, so each export is offered
             // a different default name.
@@ -54,7 +54,7 @@ namespace TgContactMarket
                 File.WriteAllLines(sfd.FileName, data);
             }
         }
-        private void btnClearSraper_Click(object sender, EventArgs e)
+        private void btnClearScraper_Click(object sender, EventArgs e)
         {
             // Binding an empty list clears the grid without touching the rows any earlier list
             // held.
@@ -94,7 +94,7 @@ namespace TgContactMarket
         /// Same as SetSelection but for dgvGroup, whose checkbox column is named ColumnCheck rather
         /// than ColumnCheckBox.
         /// </summary>
-        public void SetSelection1(string colName, bool sel)
+        public void SetGroupSelection(string colName, bool sel)
         {
             foreach (DataGridViewRow row in dgvGroup.Rows)
             {
@@ -122,18 +122,18 @@ namespace TgContactMarket
 
         private void button3_Click(object sender, EventArgs e)
         {
-            SetSelection1("ColumnCheck", true);
+            SetGroupSelection("ColumnCheck", true);
         }
 
         private void button4_Click(object sender, EventArgs e)
         {
-            SetSelection1("ColumnCheck", false);
+            SetGroupSelection("ColumnCheck", false);
         }
 
         private void btnScraperStop_Click(object sender, EventArgs e)
         {
-            // Only signals the token; work stops only where code watches cancellation1's token.
-            cancellation1.Cancel();
+            // Only signals the token; work stops only where code watches cancellationGroup's token.
+            cancellationGroup.Cancel();
         }
 
         private void kryptonButton4_Click(object sender, EventArgs e)
@@ -414,7 +414,7 @@ namespace TgContactMarket
 
         private void btnGroupStop_Click(object sender, EventArgs e)
         {
-            cancellation1.Cancel();
+            cancellationGroup.Cancel();
         }
 
         /// <summary>
@@ -537,7 +537,7 @@ namespace TgContactMarket
             var max = (int)knupMax.Value;
             btnScraperStop.Enabled = true;
             btnScraperStart.Enabled = false;
-            var token = cancellation1.Token;
+            var token = cancellationGroup.Token;
             Task.Factory.StartNew(() => _tgBot.GetGroupMembers(group.Id, max, token), token).ContinueWith(t =>
             {
                 this.Invoke(new Action(() =>
@@ -555,7 +555,7 @@ namespace TgContactMarket
                         labTotal.Values.Text = scrperList.Count.ToString();
                     }
                 }));
-                cancellation1 = new CancellationTokenSource();
+                cancellationGroup = new CancellationTokenSource();
             });
         }
 

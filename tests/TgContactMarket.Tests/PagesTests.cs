@@ -83,7 +83,7 @@ namespace TgContactMarket.Tests
             _app.Click("btnExport");
             var form = AppFixture.WaitFor(() => Application.OpenForms.OfType<RegistrationForm>().FirstOrDefault());
             form.Invoke(new System.Action(form.Close));
-            _app.Click("btnClearSraper");
+            _app.Click("btnClearScraper");
             Assert.Equal(0, _app.Ui(() => Get<DataGridView>("dgvMembers").Rows.Count));
         }
 
