@@ -60,8 +60,7 @@ namespace TgContactMarket
         {
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = "Image File|*.png";
-            DialogResult dialogResult = openFileDialog.ShowDialog();
-            if (dialogResult == DialogResult.OK)
+            if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
                 // A copy, so the file isn't held; the previous picture is released.
                 using (Image image = Image.FromFile(openFileDialog.FileName))

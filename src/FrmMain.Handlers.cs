@@ -66,8 +66,7 @@ namespace TgContactMarket
             {
                 // If the call throws, the message is shown and the grid keeps whatever it was
                 // showing.
-                var groups = _tgBot.GetContactList();
-                kryptonDataGridView1.DataSource = groups;
+                kryptonDataGridView1.DataSource = _tgBot.GetContactList();
             }
             catch (Exception ex)
             {
@@ -111,8 +110,7 @@ namespace TgContactMarket
         {
             try
             {
-                var groups = _tgBot.GetGroupList();
-                dgvGroup.DataSource = groups;
+                dgvGroup.DataSource = _tgBot.GetGroupList();
             }
             catch (Exception ex)
             {
@@ -190,8 +188,7 @@ namespace TgContactMarket
         {
             try
             {
-                var groups = _tgBot.GetGroupList();
-                dgvGroup2.DataSource = groups;
+                dgvGroup2.DataSource = _tgBot.GetGroupList();
             }
             catch (Exception ex)
             {
@@ -294,7 +291,7 @@ namespace TgContactMarket
                     // through Invoke, which waits until the line is appended.
                     this.Invoke(new Action(() =>
                     {
-                        txtContactResult.AppendText(s + System.Environment.NewLine);
+                        txtContactResult.AppendText(s + Environment.NewLine);
                     }));
                 }, token);
             }, token).ContinueWith(t =>
@@ -336,11 +333,11 @@ namespace TgContactMarket
                 {
                     // Take(3) keeps at most the first three lines, and unlike the phone import
                     // above, blank lines are not removed.
-                    List<string> aa = File.ReadAllLines(openFileDialog.FileName).Take(3).ToList();
+                    List<string> lines = File.ReadAllLines(openFileDialog.FileName).Take(3).ToList();
 
-                    if (aa.IndexOf("+") >= -1)
+                    if (lines.IndexOf("+") >= -1)
                     {
-                        List<SendModel> res = aa.Select(phone => (new SendModel()
+                        List<SendModel> res = lines.Select(phone => (new SendModel()
                         {
                             Name = phone.Replace("@", "")
                         })).ToList();
@@ -355,10 +352,10 @@ namespace TgContactMarket
                 else
                 {
                     // Outside demo mode every line of the file is loaded with no count limit.
-                    List<string> aa = File.ReadAllLines(openFileDialog.FileName).ToList();
-                    if (aa.IndexOf("+") >= -1)
+                    List<string> lines = File.ReadAllLines(openFileDialog.FileName).ToList();
+                    if (lines.IndexOf("+") >= -1)
                     {
-                        List<SendModel> res = aa.Select(phone => (new SendModel()
+                        List<SendModel> res = lines.Select(phone => (new SendModel()
                         {
                             Name = phone.Replace("@", "")
                         })).ToList();
@@ -398,8 +395,7 @@ namespace TgContactMarket
         {
             try
             {
-                var groups = _tgBot.GetGroupList();
-                dgvGroup2.DataSource = groups;
+                dgvGroup2.DataSource = _tgBot.GetGroupList();
             }
             catch (Exception ex)
             {

@@ -146,13 +146,13 @@ namespace TgContactMarket
 			{
                 // Relies on the grid rows matching the Accounts list order, as OutAccounts fills
                 // them.
-                string str = Program.AppSettings.Accounts[dgvAccounts.SelectedRows[0].Index].Path;
+                string accountPath = Program.AppSettings.Accounts[dgvAccounts.SelectedRows[0].Index].Path;
 				try
 				{
 					// The folder and its contents, when there, are deleted first. If that throws,
 					// the list entry and the saved settings stay unchanged.
-					if (Directory.Exists(str))
-						Directory.Delete(str, true);
+					if (Directory.Exists(accountPath))
+						Directory.Delete(accountPath, true);
 
 					Program.AppSettings.Accounts.RemoveAt(dgvAccounts.SelectedRows[0].Index);
 					Program.AppSettings.Save(Program.SettingsFileName);
@@ -177,12 +177,12 @@ namespace TgContactMarket
 			Program.AppSettings.CurrentAccountPath = dgvAccounts.SelectedRows[0].Cells[1].Value.ToString();
 			Program.AppSettings.Save(Program.SettingsFileName);
 			// Closes without setting a DialogResult.
-			base.Close();
+			Close();
 		}
 
 		private void kryptonButton4_Click(object sender, EventArgs e)
 		{
-			base.Close();
+			Close();
 		}
 
 		protected override void Dispose(bool disposing)

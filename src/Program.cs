@@ -44,7 +44,7 @@ namespace TgContactMarket
             if (string.IsNullOrEmpty(AppSettings.CurrentAccountName))
             {
                 var NewAccountName = "Cache";
-                var path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Texsender"), NewAccountName);
+                var path = Path.Combine(AppFolder, NewAccountName);
                 try
                 {
                     Directory.CreateDirectory(path);
