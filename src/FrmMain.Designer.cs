@@ -251,7 +251,7 @@ namespace TgContactMarket
             kryptonButton8.Name = "kryptonButton8";
             kryptonButton8.Size = new Size(120, 30);
             kryptonButton8.Values.Text = "Stop Import";
-            kryptonButton8.Click += kryptonButton8_Click_1;
+            kryptonButton8.Click += kryptonButton8_Click;
             kryptonDataGridView1.AllowUserToAddRows = false;
             kryptonDataGridView1.Columns.AddRange(new DataGridViewColumn[] { ColumnCheckBox, Column3, Column2 });
             kryptonDataGridView1.Location = new Point(10, 50);
@@ -325,7 +325,7 @@ namespace TgContactMarket
             dgvGroup.Name = "dgvGroup";
             dgvGroup.ReadOnly = true;
             dgvGroup.Size = new Size(550, 530);
-            dgvGroup.CellClick += kryptonDataGridView2_CellClick;
+            dgvGroup.CellClick += dgvGroup_CellClick;
             ColumnCheck.DataPropertyName = "Checked";
             ColumnCheck.HeaderText = "";
             ColumnCheck.Name = "ColumnCheck";

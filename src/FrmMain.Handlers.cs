@@ -314,7 +314,7 @@ namespace TgContactMarket
             });
         }
 
-        private void kryptonButton8_Click_1(object sender, EventArgs e)
+        private void kryptonButton8_Click(object sender, EventArgs e)
         {
             cancellationImport.Cancel();
         }
